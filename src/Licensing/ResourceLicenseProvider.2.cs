@@ -86,6 +86,46 @@ namespace Licensing
 					return false;
 				}
 			}
+
+			// Reads one segment of the key bundle, an Int32 length and then that many bytes, and
+			// moves offset past it.
+			internal static byte[] ReadSegment(ref int offset, byte[] data)
+			{
+				int length = BitConverter.ToInt32(data, offset);
+				byte[] segment = new byte[length];
+				Array.Copy(data, offset + 4, segment, 0, length);
+				offset += 4 + length;
+				return segment;
+			}
+		}
+
+		internal class ValidationState
+		{
+			internal readonly int KeySize;
+			internal ByteSource Modulus, Exponent, P, Q, DP, DQ, InverseQ, D;
+
+			internal ValidationState(int keySize) { KeySize = keySize; }
+		}
+
+		internal class ByteSource
+		{
+			internal readonly byte[] Bytes;
+
+			internal ByteSource(byte[] bytes) { Bytes = bytes; }
+		}
+
+		// RSA (PKCS#1 v1.5, SHA-1) check of body against the public key in the state.
+		internal static bool VerifySignature(ValidationState key, byte[] body, byte[] signature)
+		{
+			if (key == null) return false;
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+			{
+				RSAParameters parameters = new RSAParameters();
+				parameters.Modulus = key.Modulus.Bytes;
+				parameters.Exponent = key.Exponent.Bytes;
+				rsa.ImportParameters(parameters);
+				return rsa.VerifyData(body, "SHA1", signature);
+			}
 		}
 	}
 }

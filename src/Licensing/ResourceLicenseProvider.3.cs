@@ -22,6 +22,20 @@ namespace Licensing
 
         internal partial class LicenseLoader
         {
+            // The licence payload, each field filled by its key in ReadLicense.
+            internal bool dOST1w1UQE, BAMT4Eo0e6, FeIT9VXYcx, fEJTjy8AFV, yIbTpJjfSq, rNbTLyXhig, DyKT0yulsD, d4lTx6UlMh,
+                HljTuCxg2p, KriTiYEqpI, wQ5TOxpxxR, owSTVQcAIX, PY1TykEgeh, p2bTqv7LTX, JxOTHewRUe, zCiTRYrH7G, mTiTGZRLNH,
+                e11TgFrD4k, EXUlXowqkN, NlTl39W87N, q9FldUZ3Xq, TAullnsTqa, rGmlWAdd8y, lO8lPqvxym, fgwlawTl6G, kGol29adrN,
+                IQQlND5FFj, M9MlAuwc2d, hRKl8mkdfS, GxHl7YltiC, Sc8lJnKmIe, pnYlvp0KE5, xQmloXBaiZ, UZ5lMArnYY, IWflQqNV3Y,
+                knql58M2h6, Lm1lZIumP1, xI1lBvSIiA, K8UlIu9lG3, DR6lcWn0pJ, pOTlkYOUXu, qTjlhXjcdc, HZclYGw8oN;
+            internal string BDyTYKxiMb, aP6TCEEuTM, h0STScxDIo, hnnTffMxY9, mb6TbXVTkK, Rd9leJ15Um, lbAlUyLyIn, txxlEpUFTi,
+                gTKl6qmUCP, kr8lsHcdeB, h8gln26eiO, FLxlp4670D, caElLhbTda, rvQl1Y0Ix4, aiFl4GHeOq, mKsljOKJXI, fXJl9CPZ81, kvyl0GlHo3;
+            internal int BPLTwJg5bl, olCTFkfbln, k8VTz1uIex, cLhlK8BD0j, lNUlroBibj, TwFltFUPRR, ojTlmca7Nv, qGClD837lM, iPMlCSZfN7;
+            internal DateTime CEQlTgXpJf;
+            // Custom fields, name to value.
+            internal Dictionary<string, string> UfKlx81nhZ = new Dictionary<string, string>();
+            internal List<string> jh4Tnl17cI = new List<string>();
+
             internal bool ReadLicense(byte[] license)
             {
                 try
@@ -398,6 +412,8 @@ namespace Licensing
             public void CancelActivation(object userState) { this.CancelAsync(userState); }
         }
 
+        internal delegate void ActivateCompletedHandler(object sender, ActivateCompletedEventArgs e);
+
         [DebuggerStepThrough()]
         [DesignerCategory("code"), GeneratedCode("wsdl", "2.0.50727.42")]
         internal class ActivateCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs
@@ -438,6 +454,17 @@ namespace Licensing
             private System.Guid installId;
             private int status;
             private ResourceLicenseProvider.LicenseLoader reader;
+        }
+
+        private partial class LicenseRecord : System.ComponentModel.License
+        {
+            internal LicenseRecord(byte[] license, ResourceLicenseProvider.LicenseLoader loader)
+            {
+                licenseData = license;
+                reader = loader;
+            }
+            public override string LicenseKey { get { return Convert.ToBase64String(licenseData); } }
+            public override void Dispose() { }
         }
 
         #endregion

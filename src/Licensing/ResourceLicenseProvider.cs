@@ -136,5 +136,93 @@ namespace Licensing
             }
             catch { }
         }
+
+        internal const string DefaultLicenseName = "HardwareId.lic";
+        internal const string ProductName = "HardwareId";
+        internal static readonly byte[] EncryptionKey = new byte[32]; // placeholder
+        internal static readonly byte[] InitializationVector = new byte[16]; // placeholder
+
+        // Set when the check accepts a licence.
+        static bool rbhd3cwqmC;
+        // The licensed type that GetLicense was handed: the licence file lies beside its assembly.
+        static Type checkedType;
+
+        public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, Type type, object instance, bool allowExceptions)
+        {
+            checkedType = type;
+            if (ResourceLicenseProvider.hd53MfAmsl(true))
+                return ResourceLicenseProvider.LicenseRecord.Instance;
+            return null;
+        }
+        // The check: loads the newest stored licence, verifies its signature and reads it; an
+        // accepted licence is written back everywhere and kept in LicenseRecord.Instance.
+        internal static bool hd53MfAmsl(bool p)
+        {
+            ResourceLicenseProvider.LicenseData e = null;
+            ResourceLicenseProvider.LoadLicense(ref e, null, p);
+            ResourceLicenseProvider.LoadFromAssemblyFolder(ref e, checkedType, null);
+            if (e == null || !LicenseLoader.Validate(e.License))
+                return false;
+            LicenseLoader reader = new LicenseLoader();
+            if (!reader.ReadLicense(e.License))
+                return false;
+            ResourceLicenseProvider.SaveLicense(ref e, checkedType, true, null);
+            ResourceLicenseProvider.LicenseRecord.Instance = new ResourceLicenseProvider.LicenseRecord(e.License, reader);
+            rbhd3cwqmC = true;
+            return true;
+        }
+
+        internal static class LicensePaths
+        {
+            // Stands between CommonApplicationData and the file name: the file lies in that folder.
+            internal static readonly string DataFolder = Path.DirectorySeparatorChar.ToString();
+            internal const string RegistryPath = @"Software\Wellevia\";
+        }
+
+        // The text of a licence file, or null when there is none.
+        internal static string ReadLicenseFile(string folder, string name)
+        {
+            string path = System.IO.Path.Combine(folder, name);
+            if (!File.Exists(path))
+                return null;
+            return Encoding.Unicode.GetString(ResourceLicenseProvider.ReadFileBytes(path));
+        }
+        internal static void WriteLicenseFile(string folder, string name, string text)
+        {
+            File.WriteAllBytes(System.IO.Path.Combine(folder, name), Encoding.Unicode.GetBytes(text));
+        }
+        internal static byte[] ReadFileBytes(string path)
+        {
+            return File.ReadAllBytes(path);
+        }
+
+        /// <summary>
+        /// A stored licence: its revision and its signed blob, kept as base64 text of the
+        /// Rijndael (CBC) encryption of the Int32 revision followed by the blob.
+        /// </summary>
+        internal class LicenseData
+        {
+            internal int Revision;
+            internal byte[] License;
+
+            internal void Decrypt(string text, byte[] key, byte[] iv)
+            {
+                byte[] cipherText = Convert.FromBase64String(text);
+                byte[] plain;
+                using (System.Security.Cryptography.SymmetricAlgorithm cipher = System.Security.Cryptography.Rijndael.Create())
+                    plain = cipher.CreateDecryptor(key, iv).TransformFinalBlock(cipherText, 0, cipherText.Length);
+                Revision = BitConverter.ToInt32(plain, 0);
+                License = new byte[plain.Length - 4];
+                Array.Copy(plain, 4, License, 0, License.Length);
+            }
+            internal string Encrypt(byte[] key, byte[] iv)
+            {
+                byte[] plain = new byte[4 + License.Length];
+                BitConverter.GetBytes(Revision).CopyTo(plain, 0);
+                License.CopyTo(plain, 4);
+                using (System.Security.Cryptography.SymmetricAlgorithm cipher = System.Security.Cryptography.Rijndael.Create())
+                    return Convert.ToBase64String(cipher.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length));
+            }
+        }
     }
 }
