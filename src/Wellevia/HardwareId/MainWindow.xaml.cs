@@ -10,13 +10,13 @@ namespace Wellevia.HardwareId
         {
             InitializeComponent();
         }
-        void Window_Loaded(object e, RoutedEventArgs o)
+        void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The six flags select identifier parts; the copied text must match what the licence
             // check expects.
             IdTextBox.Text = HardwareDevice.Get(true, false, true, true, true, false);
         }
-        void OnMyButtonClick(object e, RoutedEventArgs o)
+        void OnMyButtonClick(object sender, RoutedEventArgs e)
         {
             // Copies whatever the box holds, including user edits.
             Clipboard.SetDataObject(IdTextBox.Text);
